@@ -398,27 +398,27 @@ namespace Solnetro.Forms {
                         break;
 
                     case "ctxMnuMovFwd": {
-                            // Moves run on the UI thread, in selection order, through the model's
-                            // own methods.
-                            foreach (var item in this.SelectedItems) {
+                            // Moves run on the UI thread, on a snapshot in list order (front first
+                            // here, back first below), through the model's own methods.
+                            foreach (var item in this.SelectedItems.OrderBy(this.Group.Items.IndexOf).ToList()) {
                                 item.MoveForward();
                             }
                         }
                         break;
 
                     case "ctxMnuMovBck": {
-                            foreach (var item in this.SelectedItems) {
+                            foreach (var item in this.SelectedItems.OrderByDescending(this.Group.Items.IndexOf).ToList()) {
                                 item.MoveBack();
                             }
                         }
                         break;
 
                     case "ctxMnuDel": {
-                            // The worker gets a snapshot, not the live selection list. The cast
-                            // picks the IEnumerable overload of DeleteEmotion.
+                            // The worker gets a snapshot, not the live selection list. It removes
+                            // the items from the group; the rows go through the file's event.
                             var items = new List<EmotionItem>(this.SelectedItems);
                             thread = new SolnetroThread(
-                                (SolnetroDelegate<IEnumerable<EmotionItem>>)this.DeleteEmotion,
+                                (SolnetroDelegate<IEnumerable<EmotionItem>>)this.Group.Items.RemoveRange,
                                 items);
 
                         }

@@ -360,6 +360,12 @@ namespace Solnetro.Forms
             if (Emotion == null)
             {
                 Emotion = group.EmotionFile.AddImageAsEmotion(tboxImagePath.Text, (EmotionGroup)cboxGroup.SelectedItem);
+                // No image chosen: nothing is added and the dialog stays open.
+                if (Emotion == null)
+                {
+                    DialogResult = DialogResult.None;
+                    return;
+                }
             }
             else if (!Emotion.Group.Equals((EmotionGroup)cboxGroup.SelectedItem))
             {

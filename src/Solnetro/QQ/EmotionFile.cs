@@ -19,7 +19,7 @@ namespace Solnetro.QQ
 
 	#region EventArgs and Handlers
     #region Progress
-    public class ProgressCompletedEventArgs : ProgressEventArgs
+    public partial class ProgressCompletedEventArgs : ProgressEventArgs
 	{
         public TimeSpan ElapsedTime
         { get; private set; }
@@ -28,10 +28,6 @@ namespace Solnetro.QQ
 		public ProgressCompletedEventArgs()
 			: this(0, new TimeSpan())
 		{ }
-
-        public ProgressCompletedEventArgs(int itemCount, TimeSpan elapsedTime)
-            : this(100, itemCount, null, elapsedTime)
-        { }
 
         public ProgressCompletedEventArgs(int percentage, int itemCount, object userState, TimeSpan elapsedTime)
             : base(percentage, itemCount, userState)
@@ -82,21 +78,11 @@ namespace Solnetro.QQ
     }
 
     public delegate void EmotionGroupRenameEventHandler(object sender, EmotionGroupRenamedEventArgs e);
-    public class EmotionGroupRenamedEventArgs : EmotionGroupEventArgs
+    public partial class EmotionGroupRenamedEventArgs : EmotionGroupEventArgs
     {
-        public string OldName
-        { get; private set; }
-
-
         public EmotionGroupRenamedEventArgs()
             : this(null, string.Empty)
         { }
-
-        public EmotionGroupRenamedEventArgs(EmotionGroup emotionGroup, string oldName)
-            : base(emotionGroup)
-        {
-            OldName = oldName;
-        }
     }
     #endregion
 
@@ -290,10 +276,10 @@ namespace Solnetro.QQ
 
         #region Constructors
 		/// <summary>
-		/// 通过 ".\temp" 文件夹初始化 <see cref="EmotionFile"/> 类的新实例。
+		/// 通过 "temp" 文件夹初始化 <see cref="EmotionFile"/> 类的新实例。
 		/// </summary>
 		public EmotionFile()
-			: this(@".\temp")
+			: this("temp")
 		{  }
 
 		/// <summary>
@@ -367,7 +353,7 @@ namespace Solnetro.QQ
             if (!IOUtils.IsValidFilePath(path))
             { return; }
 
-            string fileDir = tempFolder + @"\";
+            string fileDir = tempFolder + Path.DirectorySeparatorChar;
 
             using (Storage otherFile = StorageFile.OpenStorageFile(path))
             {
@@ -391,12 +377,12 @@ namespace Solnetro.QQ
                         if (element.Name == "0")
                         {
                             emotionGroup = new EmotionGroup("");
-                            filePath = fileDir + "默认" + @"\";
+                            filePath = fileDir + "默认" + Path.DirectorySeparatorChar;
                         }
                         else
                         {
                             emotionGroup = new EmotionGroup(otherFile.Name + element.Name);
-                            filePath = fileDir + otherFile.Name + element.Name + @"\";
+                            filePath = fileDir + otherFile.Name + element.Name + Path.DirectorySeparatorChar;
                         }
 
                         IOUtils.CreateFolder(filePath);
@@ -452,7 +438,7 @@ namespace Solnetro.QQ
             if (!IOUtils.IsValidFilePath(path))
             { return; }
 
-            string dir = string.Format(@"{0}\", tempFolder);
+            string dir = tempFolder + Path.DirectorySeparatorChar;
 
             using (Storage eipFile = StorageFile.OpenStorageFile(path))
             {
@@ -490,12 +476,12 @@ namespace Solnetro.QQ
                         {
                             if (emotionGroup.Name == string.Empty)
                             {
-                                dirInt = dir + "默认" + @"\";
+                                dirInt = dir + "默认";
                                 storage = eipFiles;
                             }
                             else
                             {
-                                dirInt = dir + emotionGroup.Name + @"\";
+                                dirInt = dir + emotionGroup.Name;
                                 storage = eipFiles.RecurOpenStorage(emotionGroup.Name);
                             }
 
@@ -566,10 +552,10 @@ namespace Solnetro.QQ
                     if (fileMatches.Count != 2)
                     { break; }
 
-                    emotionItem.OrgFile = string.Format(@"{0}\{1}\{2}{3}", dir, emotionGroup.ToString(), 
-                                emotionItem.ID, fileMatches[0].Groups[1].Value.Replace(emotionItem.ID, ""));
-                    emotionItem.FixFile = string.Format(@"{0}\{1}\{2}{3}", dir, emotionGroup.ToString(),
-                                emotionItem.ID, fileMatches[1].Groups[1].Value.Replace(emotionItem.ID, ""));
+                    emotionItem.OrgFile = Path.Combine(dir, emotionGroup.ToString(), 
+                                emotionItem.ID + fileMatches[0].Groups[1].Value.Replace(emotionItem.ID, ""));
+                    emotionItem.FixFile = Path.Combine(dir, emotionGroup.ToString(),
+                                emotionItem.ID + fileMatches[1].Groups[1].Value.Replace(emotionItem.ID, ""));
 
                     emotionGroup.Items.Add(emotionItem);
                 }
@@ -903,7 +889,7 @@ namespace Solnetro.QQ
             DateTime start = DateTime.Now;
             foreach (string orgFile in filePaths)
             {
-                newFilePath = string.Format(@"{0}\{1}", folder, Path.GetFileName(orgFile));
+                newFilePath = Path.Combine(folder, Path.GetFileName(orgFile));
 
                 IOUtils.CopyFile(orgFile, newFilePath);
 
@@ -925,9 +911,9 @@ namespace Solnetro.QQ
             DateTime start = DateTime.Now;
             foreach (string orgFile in filePaths)
             {
-                newFilePath = string.Format(@"{0}\{1}{2}{3}", folder, newPrefixString,
+                newFilePath = Path.Combine(folder, string.Format("{0}{1}{2}", newPrefixString,
                                                             (fileIndex++).ToString(formatString),
-                                                            Path.GetExtension(orgFile));
+                                                            Path.GetExtension(orgFile)));
 
                 IOUtils.CopyFile(orgFile, newFilePath);
 
@@ -959,8 +945,8 @@ namespace Solnetro.QQ
             if (!File.Exists(imagePath))
             { return null; }
 
-            string dir = string.Format(@"{0}\{1}", tempFolder, emotionGroup.ToString());
-            string orgFile = string.Format(@"{0}\{1}", dir, Path.GetFileName(imagePath));
+            string dir = Path.Combine(tempFolder, emotionGroup.ToString());
+            string orgFile = Path.Combine(dir, Path.GetFileName(imagePath));
 
             if (!Directory.Exists(dir))
             { IOUtils.CreateFolder(dir); }
@@ -979,7 +965,7 @@ namespace Solnetro.QQ
             if (emotionGroup == null)
             { throw new ArgumentNullException("emotionGroup", "不允许null值"); }
 
-            string dir = string.Format(@"{0}\{1}", tempFolder, emotionGroup.ToString());
+            string dir = Path.Combine(tempFolder, emotionGroup.ToString());
             if (!Directory.Exists(dir))
             { IOUtils.CreateFolder(dir); }
 
@@ -990,7 +976,7 @@ namespace Solnetro.QQ
             totalFileLenth = imagePaths.Count();
             foreach (string imagePath in imagePaths)
             {
-                orgFile = string.Format(@"{0}\{1}", dir, Path.GetFileName(imagePath));
+                orgFile = Path.Combine(dir, Path.GetFileName(imagePath));
 
                 IOUtils.CopyFile(imagePath, orgFile);
 
@@ -1277,7 +1263,7 @@ namespace Solnetro.QQ
                 }
                 else
                 {
-                    base[item.Name].Items.AddRange(item.Items);
+                    base[item.Name].Items.AddRange(item.Items.ToArray());
                 }
             }
 
@@ -1518,7 +1504,7 @@ namespace Solnetro.QQ
                     return false;
                 }
 
-                if (!base.Contains(item))
+                if (!Contains(item.ID))
                 {
                     MoveToGroup(item, EmotionGroup);
                     base.Add(item);
@@ -1660,7 +1646,7 @@ namespace Solnetro.QQ
             {
                 EmotionGroup oldGroup = item.Group;
 
-                if (!newGroup.Equals(oldGroup))
+                if (newGroup != oldGroup)
                 {
                     item.group = newGroup;
                     if (oldGroup != null)

@@ -1,5 +1,5 @@
 namespace Solnetro.QQ {
-    public class EmotionGroupRenamedEventArgs : EmotionGroupEventArgs {
+    public partial class EmotionGroupRenamedEventArgs : EmotionGroupEventArgs {
         public string OldName { get; private set; }
         public string NewName { get; private set; }
 

@@ -4,7 +4,7 @@ namespace Solnetro.QQ {
     /// <summary>
     /// 진행 완료 이벤트 정보
     /// </summary>
-    public class ProgressCompletedEventArgs {
+    public partial class ProgressCompletedEventArgs {
         /// <summary>
         /// 표정아이템 개수
         /// </summary>
@@ -20,9 +20,10 @@ namespace Solnetro.QQ {
         /// </summary>
         /// <param name="emotionCount">표정아이템 개수</param>
         /// <param name="time">소요 시간</param>
-        public ProgressCompletedEventArgs(int emotionCount, TimeSpan time) {
+        public ProgressCompletedEventArgs(int emotionCount, TimeSpan time)
+            : this(100, emotionCount, null, time) {
             // Checks the count against a lower limit of 0 before storing it. Time is stored
-            // unchecked.
+            // unchecked, and ElapsedTime holds the same value.
             Solnetro.Util.Validation.CheckValueMinLimit<int>(
                 "itemCount", emotionCount, 0);
             this.EmotionCount = emotionCount;
