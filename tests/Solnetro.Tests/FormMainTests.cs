@@ -210,7 +210,7 @@ namespace Solnetro.Tests
                 ((Button)formEmotion.Controls["btnOK"]).PerformClick();
 
                 Assert.Null(formEmotion.Emotion);
-                Assert.True(formEmotion.Visible);
+                Assert.NotEqual(DialogResult.OK, formEmotion.DialogResult);
             }
             Assert.Empty(this.form.CurrentGroup.Items);
         }

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 namespace Solnetro.Forms
 {
     /// <summary>
-    /// 程序中所有窗体的基类：统一的字体和缩放方式。
+    /// 程序中所有窗体的基类：统一的缩放方式和窗口位置。
     /// </summary>
     public class FormBase : Form
     {
@@ -21,7 +21,6 @@ namespace Solnetro.Forms
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Font = new System.Drawing.Font("宋体", 9F);
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Name = "FormBase";
             this.ResumeLayout(false);

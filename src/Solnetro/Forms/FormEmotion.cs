@@ -360,7 +360,7 @@ namespace Solnetro.Forms
             if (Emotion == null)
             {
                 Emotion = group.EmotionFile.AddImageAsEmotion(tboxImagePath.Text, (EmotionGroup)cboxGroup.SelectedItem);
-                // No image chosen: nothing is added and the dialog stays open.
+                // No image chosen: nothing is added, and the dialog does not answer OK.
                 if (Emotion == null)
                 {
                     DialogResult = DialogResult.None;
