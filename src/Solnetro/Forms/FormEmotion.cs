@@ -16,6 +16,11 @@ namespace Solnetro.Forms
     public class FormEmotion : FormBase
     {
         /// <summary>
+        /// The image files that can become emoticons, for the open dialogs.
+        /// </summary>
+        internal const string ImageFilter = "图片文件(*.jpg;*.jpeg;*.bmp;*.gif;*.png)|*.jpg;*.jpeg;*.bmp;*.gif;*.png|*.jpg;*.jpeg|*.jpg;*.jpeg|*.bmp|*.bmp|*.png|*.png";
+
+        /// <summary>
         /// Designer container, released in Dispose.
         /// </summary>
         private IContainer components;
@@ -413,7 +418,7 @@ namespace Solnetro.Forms
         {
             using (OpenFileDialog dialog = new OpenFileDialog())
             {
-                dialog.Filter = "图片文件(*.jpg;*.jpeg;*.bmp;*.gif;*.png)|*.jpg;*.jpeg;*.bmp;*.gif;*.png|*.jpg;*.jpeg|*.jpg;*.jpeg|*.bmp|*.bmp|*.png|*.png";
+                dialog.Filter = ImageFilter;
                 dialog.Title = "打开";
                 dialog.RestoreDirectory = true;
                 if (dialog.ShowDialog() == DialogResult.OK)

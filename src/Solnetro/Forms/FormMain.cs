@@ -12,8 +12,6 @@ namespace Solnetro.Forms
     /// </summary>
     public class FormMain : FormBase
     {
-        private const string ImageFilter = "图片文件(*.jpg;*.jpeg;*.bmp;*.gif;*.png)|*.jpg;*.jpeg;*.bmp;*.gif;*.png|*.jpg;*.jpeg|*.jpg;*.jpeg|*.bmp|*.bmp|*.png|*.png";
-
         internal readonly EmotionFile emotionFile;
         private MenuStrip mnuMain;
         private ToolStripMenuItem mnuFile;
@@ -307,7 +305,7 @@ namespace Solnetro.Forms
                 case "mnuImport":
                     using (OpenFileDialog dialog = new OpenFileDialog())
                     {
-                        dialog.Filter = ImageFilter;
+                        dialog.Filter = FormEmotion.ImageFilter;
                         dialog.Multiselect = true;
                         if (group != null && dialog.ShowDialog(this) == DialogResult.OK)
                         {
