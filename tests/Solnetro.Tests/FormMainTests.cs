@@ -117,7 +117,9 @@ namespace Solnetro.Tests
             this.File.Groups["g"].Name = "h";
             Assert.Equal("h", tab.Text);
 
+            // The focus stands in the last tab's list, as after picking an emoticon.
             this.form.tabEmotions.SelectedTab = tab;
+            Rows(tab).Select();
             this.form.mnuGroupMovFwd.PerformClick();
             Assert.Same(tab, this.Tab(0));
             Assert.Equal(new[] { "h", string.Empty }, this.File.Groups.Select(g => g.Name));
@@ -125,6 +127,7 @@ namespace Solnetro.Tests
             Assert.Same(tab, this.Tab(1));
 
             this.form.tabEmotions.SelectedTab = tab;
+            Rows(tab).Select();
             this.form.mnuGroupDelete.PerformClick();
             Assert.Single(this.form.tabEmotions.TabPages);
             Assert.False(this.File.Groups.Contains("h"));

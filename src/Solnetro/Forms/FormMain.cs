@@ -423,6 +423,7 @@ namespace Solnetro.Forms
             EmotionTabPage page = this.FindTab(e.EmotionGroup);
             if (page != null)
             {
+                this.tabEmotions.Select();
                 this.tabEmotions.TabPages.Remove(page);
                 page.Dispose();
             }
@@ -434,11 +435,14 @@ namespace Solnetro.Forms
         }
 
         /// <summary>
-        /// A moved group's tab goes to the group's new place in the file.
+        /// A moved group's tab goes to the group's new place in the file. Before a tab is taken out,
+        /// the focus goes to the TabControl: Mono's TabControl, losing the page that holds the
+        /// focus, would read its selected tab past the end.
         /// </summary>
         private void EmotionFile_EmotionGroupMoved(object sender, EmotionGroupEventArgs e)
         {
             EmotionTabPage page = this.FindTab(e.EmotionGroup);
+            this.tabEmotions.Select();
             this.tabEmotions.TabPages.Remove(page);
             this.tabEmotions.TabPages.Insert(this.emotionFile.Groups.IndexOf(e.EmotionGroup), page);
             this.tabEmotions.SelectedTab = page;
