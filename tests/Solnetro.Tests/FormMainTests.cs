@@ -94,11 +94,22 @@ namespace Solnetro.Tests
             string path = Path.Combine(this.folder, "a.eip");
             saved.SaveAsPackage(path);
 
+            // The new tab has its rows as soon as it is made.
+            int shown = -1;
+            this.File.EmotionGroupAdded += (s, e) => shown = Rows(this.Tab(1)).Items.Count;
+
             this.File.Open(new[] { path });
 
             Assert.Equal(new[] { "默认", "g" }, this.form.tabEmotions.TabPages.Cast<TabPage>().Select(t => t.Text));
-            TestUtil.WaitFor(() => Rows(this.Tab(1)).Items.Count == 2);
+            Assert.Equal(2, shown);
             Assert.Contains("2", this.form.lblStatus.Text);
+
+            // Painting the rows leaves the focus on the tabs, so the arrow keys still switch them.
+            this.form.tabEmotions.SelectedTab = this.Tab(1);
+            this.form.tabEmotions.Select();
+            Rows(this.Tab(1)).Refresh();
+            Application.DoEvents();
+            Assert.True(this.form.tabEmotions.Focused);
         }
 
         [Fact]

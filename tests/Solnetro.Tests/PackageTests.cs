@@ -61,6 +61,22 @@ namespace Solnetro.Tests
         }
 
         [Fact]
+        public void SaveAsPackage_ASelectionLeavesTheItemsInTheirGroups()
+        {
+            EmotionFile file = this.MakeFile("g", Color.Red, Color.Green, Color.Blue);
+            EmotionItem[] selection = { file.Groups[0].Items[1], file.Groups[1].Items[0] };
+            string path = Path.Combine(this.folder, "selection.eip");
+
+            file.SaveAsPackage(path, "s", selection);
+
+            Assert.Equal(2, file.Groups[0].Items.Count);
+            Assert.Same(file.Groups[1], selection[1].Group);
+            EmotionFile opened = new EmotionFile(Path.Combine(this.folder, "open"));
+            opened.Open(path);
+            Assert.Equal(selection.Select(i => i.ID + i.ShortCutKey), opened.Groups["s"].Items.Select(i => i.ID + i.ShortCutKey));
+        }
+
+        [Fact]
         public void Open_Eip_ReadsBackGroupsItemsAndImages()
         {
             EmotionFile saved = this.MakeFile("g", Color.Red, Color.Green, Color.Blue);

@@ -39,9 +39,8 @@ namespace Solnetro.Forms {
             if (emotion == null) {
                 throw new ArgumentNullException("emotion", "not allow null value.");
             }
-            // Unlike the Emotion setter, this constructor does not copy the shortcut key into
-            // Text.
             this._emotionItem = emotion;
+            this.Text = emotion.ShortCutKey;
         }
 
         private EmotionItem _emotionItem;

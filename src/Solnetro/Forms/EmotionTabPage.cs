@@ -47,9 +47,14 @@ namespace Solnetro.Forms {
             }
             set {
                 // A null or equal group is ignored. Otherwise the rows are rebuilt on a background
-                // thread, and UpdateListView hands the work back through Invoke.
+                // thread, and UpdateListView hands the work back through Invoke. Before the list
+                // has a handle nothing can be handed back, so the rows are built on this thread.
                 if (value != null && !value.Equals(this.group)) {
                     this.group = value;
+                    if (!this.lvEmotions.IsHandleCreated) {
+                        this.UpdateListView();
+                        return;
+                    }
                     var t = new Thread(this.UpdateListView);
                     t.IsBackground = true;
                     t.Start();
@@ -226,8 +231,10 @@ namespace Solnetro.Forms {
         /// The preview covers the hovered row, so clicks on it are passed to that row. Its Name
         /// holds the row key set on hover. A left click without Ctrl clears the selection first. A
         /// right click only adds the row, so the menu acts on the existing selection plus this row.
+        /// A click on it gives the list the focus, as a click on the row itself would.
         /// </summary>
         private void pboxPreview_MouseDown(object sender, MouseEventArgs e) {
+            this.Focus();
             if (e.Button == MouseButtons.Left) {
                 if (!this.isCtrl) {
                     foreach (ListViewItem item in this.lvEmotions.SelectedItems) {
@@ -303,7 +310,6 @@ namespace Solnetro.Forms {
         }
 
         private void lvEmotions_DrawItem(object sender, DrawListViewItemEventArgs e) {
-            this.Focus();
             Pen pen = null;
 
             // A selected row gets a new 2 px pen, which is disposed at the end. Other rows use the
@@ -426,7 +432,7 @@ namespace Solnetro.Forms {
 
                     default: {
                             if (mnu.Tag is EmotionGroup)
-                                thread = new SolnetroThread((SolnetroDelegate<List<EmotionItem>, EmotionGroup, EmotionGroup>)this.MoveEmotion, this.SelectedItems, this.Group, mnu.Tag as EmotionGroup);
+                                thread = new SolnetroThread((SolnetroDelegate<List<EmotionItem>, EmotionGroup, EmotionGroup>)this.MoveEmotion, new List<EmotionItem>(this.SelectedItems), this.Group, mnu.Tag as EmotionGroup);
                         }
                         break;
                 }

@@ -175,6 +175,7 @@ namespace Solnetro.QQ
         private readonly string tempFolder;
         private long totalFileLenth = 0;
         private long fileLength = 0;
+        private long openedFileLength = 0;
         private EmotionGroupCollection groups = null;
         private Dictionary<string, EmotionItem> itemsWithShortCutKey = null;
         private Regex reReplaceDummy;
@@ -364,13 +365,13 @@ namespace Solnetro.QQ
                 foreach (StgElementInfo element in elements)
                 {
                     if (element.StgType != StgElementType.Storage)
-                    { break; }
+                    { continue; }
 
                     using (Storage storage = otherFile.OpenStorage(element.Name))
                     {
                         List<StgElementInfo> childElements = storage.GetChildElementsInfo();
                         if (childElements.Count == 0)
-                        { break; }
+                        { continue; }
 
                         EmotionGroup emotionGroup = null;
                         string filePath;
@@ -428,7 +429,7 @@ namespace Solnetro.QQ
                 }
             }
 
-            FileLength = totalFileLenth;
+            FileLength = openedFileLength;
         }
         #endregion
 
@@ -516,7 +517,7 @@ namespace Solnetro.QQ
                 }
             }
 
-            FileLength = totalFileLenth;
+            FileLength = openedFileLength;
         }
 
         private List<EmotionGroup> ReadEipConfigFile(ref string content)
@@ -539,7 +540,7 @@ namespace Solnetro.QQ
                 {
                     MatchCollection itemProps = reProperty.Matches(emotionMatch.Value);
                     if (itemProps.Count != 5)
-                    { break; }
+                    { continue; }
 
                     EmotionItem emotionItem = new EmotionItem(emotionGroup);
                     emotionItem.ID = itemProps[0].Groups[1].Value;
@@ -550,7 +551,7 @@ namespace Solnetro.QQ
 
                     MatchCollection fileMatches = reImageFile.Matches(emotionMatch.Value);
                     if (fileMatches.Count != 2)
-                    { break; }
+                    { continue; }
 
                     emotionItem.OrgFile = Path.Combine(dir, emotionGroup.ToString(), 
                                 emotionItem.ID + fileMatches[0].Groups[1].Value.Replace(emotionItem.ID, ""));
@@ -569,7 +570,7 @@ namespace Solnetro.QQ
 
         public void Open(string path)
         {
-            totalFileLenth = IOUtils.GetFileLegth(path);
+            openedFileLength = totalFileLenth = IOUtils.GetFileLegth(path);
             int orgCount = EmotionCount;
 
             DateTime start = DateTime.Now;
@@ -577,7 +578,7 @@ namespace Solnetro.QQ
             OpenFile(path);
 
             DateTime end = DateTime.Now;
-            totalFileLenth = fileLength = 0;
+            totalFileLenth = fileLength = openedFileLength = 0;
 
             if (EmotionOpenCompleted != null)
             { OnEmotionOpenCompleted(EmotionCount - orgCount, end - start); }
@@ -596,11 +597,12 @@ namespace Solnetro.QQ
 
             foreach (string path in paths)
             {
+                openedFileLength += IOUtils.GetFileLegth(path);
                 OpenFile(path);
             }
 
             DateTime end = DateTime.Now;
-            totalFileLenth = fileLength = 0;
+            totalFileLenth = fileLength = openedFileLength = 0;
 
             if (EmotionOpenCompleted != null)
             { OnEmotionOpenCompleted(EmotionCount - orgCount, end - start); }
@@ -666,8 +668,13 @@ namespace Solnetro.QQ
             if(groupName == null)
             { throw new ArgumentNullException("groupName", @"不能为null值"); }
 
+            // The group takes copies, so the items stay in the groups that hold them.
             EmotionGroup emotionGroup = new EmotionGroup(groupName);
-            emotionGroup.Items.AddRange(emotionItems);
+            emotionGroup.Items.AddRange(emotionItems.Select(item => new EmotionItem
+                {
+                    ID = item.ID, OrgFile = item.OrgFile, FixFile = item.FixFile, Name = item.Name,
+                    ShortCutKey = item.ShortCutKey, MultiFrame = item.MultiFrame
+                }).ToList());
 
             List<EmotionGroup> emotionGroups = new List<EmotionGroup>(1);
             emotionGroups.Add(emotionGroup);

@@ -71,7 +71,7 @@ namespace Solnetro.Util
         /// <exception cref="ArgumentException">值是空值。</exception>
         public static void CheckForZeroArray<T>(string name, T[] value)
         {
-            CheckForNullReference("text", value);
+            CheckForNullReference(name, value);
             CheckForNullReference("text", name);
 
             // A single element is enough to pass.
