@@ -447,7 +447,7 @@ namespace Solnetro.Forms {
             }
         }
 
-        public void HideContenxtMenu() {
+        public void HideContextMenu() {
             this.ctxMnu.Hide();
         }
 

@@ -27,7 +27,7 @@ namespace Solnetro.IO
         /// <summary>
         /// 取得文件长度，文件不存在时为 0。
         /// </summary>
-        public static long GetFileLegth(string path)
+        public static long GetFileLength(string path)
         {
             return IsValidFilePath(path) ? new FileInfo(path).Length : 0;
         }

@@ -173,7 +173,7 @@ namespace Solnetro.QQ
         private static string EIP_FILES = "Files";
 
         private readonly string tempFolder;
-        private long totalFileLenth = 0;
+        private long totalFileLength = 0;
         private long fileLength = 0;
         private long openedFileLength = 0;
         private EmotionGroupCollection groups = null;
@@ -570,7 +570,7 @@ namespace Solnetro.QQ
 
         public void Open(string path)
         {
-            openedFileLength = totalFileLenth = IOUtils.GetFileLegth(path);
+            openedFileLength = totalFileLength = IOUtils.GetFileLength(path);
             int orgCount = EmotionCount;
 
             DateTime start = DateTime.Now;
@@ -578,7 +578,7 @@ namespace Solnetro.QQ
             OpenFile(path);
 
             DateTime end = DateTime.Now;
-            totalFileLenth = fileLength = openedFileLength = 0;
+            totalFileLength = fileLength = openedFileLength = 0;
 
             if (EmotionOpenCompleted != null)
             { OnEmotionOpenCompleted(EmotionCount - orgCount, end - start); }
@@ -588,7 +588,7 @@ namespace Solnetro.QQ
         {
             foreach (string path in paths)
             {
-                totalFileLenth += IOUtils.GetFileLegth(path);
+                totalFileLength += IOUtils.GetFileLength(path);
             }
 
             int orgCount = EmotionCount;
@@ -597,12 +597,12 @@ namespace Solnetro.QQ
 
             foreach (string path in paths)
             {
-                openedFileLength += IOUtils.GetFileLegth(path);
+                openedFileLength += IOUtils.GetFileLength(path);
                 OpenFile(path);
             }
 
             DateTime end = DateTime.Now;
-            totalFileLenth = fileLength = openedFileLength = 0;
+            totalFileLength = fileLength = openedFileLength = 0;
 
             if (EmotionOpenCompleted != null)
             { OnEmotionOpenCompleted(EmotionCount - orgCount, end - start); }
@@ -616,7 +616,7 @@ namespace Solnetro.QQ
                 if (value > fileLength)
                 {
                     fileLength = value;
-                    OnEmotionOpenProgressChanged(Helper.ComputePercentage(fileLength, totalFileLenth), null);
+                    OnEmotionOpenProgressChanged(Helper.ComputePercentage(fileLength, totalFileLength), null);
                 }
             }
         }
@@ -980,7 +980,7 @@ namespace Solnetro.QQ
             EmotionItem[] emotions = new EmotionItem[imagePaths.Count()];
             int count = 0, orgCount = EmotionCount;
             DateTime start = DateTime.Now;
-            totalFileLenth = imagePaths.Count();
+            totalFileLength = imagePaths.Count();
             foreach (string imagePath in imagePaths)
             {
                 orgFile = Path.Combine(dir, Path.GetFileName(imagePath));
@@ -996,7 +996,7 @@ namespace Solnetro.QQ
             }
             emotionGroup.Items.AddRange(emotions);
             DateTime end = DateTime.Now;
-            totalFileLenth = fileLength = 0;
+            totalFileLength = fileLength = 0;
 
             if (EmotionOpenCompleted != null)
             { OnEmotionOpenCompleted(EmotionCount - orgCount, end - start); }
@@ -1117,7 +1117,7 @@ namespace Solnetro.QQ
             }
         }
 
-        internal void OnEmotionGroupMoveForward(EmotionGroup emotionGroup)
+        internal void OnEmotionGroupMovedForward(EmotionGroup emotionGroup)
         {
             if (EmotionGroupMovedForward != null)
             {
@@ -1449,7 +1449,7 @@ namespace Solnetro.QQ
 
                     if (EmotionFile != null)
                     {
-                        EmotionFile.OnEmotionGroupMoveForward(item);
+                        EmotionFile.OnEmotionGroupMovedForward(item);
                     }
                 }
             }

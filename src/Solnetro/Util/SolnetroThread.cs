@@ -34,7 +34,7 @@ namespace Solnetro.Util {
         /// <param name="args">인수</param>
         public SolnetroThread(Delegate method, params object[] args) {
             if (method == null) {
-                throw new ArgumentNullException("medhod", Resources.Msg_Invalid_Argument);
+                throw new ArgumentNullException("method", Resources.Msg_Invalid_Argument);
             }
             this.Method = method;
             this.Args = args;
