@@ -1390,7 +1390,7 @@ namespace Solnetro.QQ
                 }
             }
 
-            #region Emtoion Item Spcifical Seciton
+            #region Emotion Item Specific Section
             private void MoveItemToEmotionFile(EmotionGroup group)
             {
                 foreach (EmotionItem item in group.Items)
@@ -1456,7 +1456,7 @@ namespace Solnetro.QQ
         }
         #endregion
 
-        #region Class EmotionGroupItemCollection
+        #region Class EmotionItemCollection
         /// <summary>
         /// Use System.Collections.ObjectModel.KeyedCollection&lt;TKey, TItem&gt; 
         /// instead of System.Collections.ObjectModel.Collection&lt;T&gt;, because the key of element need changing 

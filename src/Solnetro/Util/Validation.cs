@@ -194,7 +194,7 @@ namespace Solnetro.Util
         static string[] UnallowedChar = { "!", ":", "/", "\\" };
 
         /// <summary>
-        /// Check the name for stroage.
+        /// Check the name for storage.
         /// </summary>
         public static void CheckStorageName(string name)
         {
