@@ -125,7 +125,7 @@ namespace Solnetro.Forms
         /// </summary>
         private void DoOK()
         {
-            Settings.Default["SaveFolderPath"] = tboxSaveFolderPath.Text;
+            Settings.Default[SAVE_FOLDER_PATH] = tboxSaveFolderPath.Text;
             Settings.Default[IS_USE_CURR_FILENAME] = rbtnCurrFileName.Checked;
             Settings.Default[SAVE_NEW_STRING] = tboxNewString.Text;
             // When "保存序号" is unticked the index is stored as empty, so the number box comes back
