@@ -332,8 +332,7 @@ namespace Solnetro.Forms
         {
             // The designer sets Tag to the string "false", and later code sets a bool.
             // Convert.ToBoolean accepts both. A null Tag leaves the box unchanged.
-            var empty = tboxShortCutKey.Tag;
-            if (empty == null)
+            if (tboxShortCutKey.Tag == null)
             {
                 return;
             }
@@ -372,7 +371,7 @@ namespace Solnetro.Forms
                     return;
                 }
             }
-            else if (!Emotion.Group.Equals((EmotionGroup)cboxGroup.SelectedItem))
+            else if (!Emotion.Group.Equals(cboxGroup.SelectedItem))
             {
                 Emotion.Group = (EmotionGroup)cboxGroup.SelectedItem;
             }
@@ -449,8 +448,7 @@ namespace Solnetro.Forms
         {
             using (FormInput formInput = new FormInput("添加新的分组", "分组名(空白表示默认分组)："))
             {
-                DialogResult result = formInput.ShowDialog();
-                if (result == DialogResult.OK)
+                if (formInput.ShowDialog() == DialogResult.OK)
                 {
                     // Duplicate group names are rejected, and nothing is added.
                     if (this.group.EmotionFile.Groups.Contains(formInput.Value))

@@ -525,8 +525,6 @@ namespace Solnetro.QQ
             if (string.IsNullOrEmpty(content))
             { return null; }
 
-            string dir = tempFolder;
-
             List<EmotionGroup> emotionGroups = new List<EmotionGroup>();
 
             string reContent = reReplaceDummy.Replace(content, "");                               
@@ -553,9 +551,9 @@ namespace Solnetro.QQ
                     if (fileMatches.Count != 2)
                     { continue; }
 
-                    emotionItem.OrgFile = Path.Combine(dir, emotionGroup.ToString(), 
+                    emotionItem.OrgFile = Path.Combine(tempFolder, emotionGroup.ToString(), 
                                 emotionItem.ID + fileMatches[0].Groups[1].Value.Replace(emotionItem.ID, ""));
-                    emotionItem.FixFile = Path.Combine(dir, emotionGroup.ToString(),
+                    emotionItem.FixFile = Path.Combine(tempFolder, emotionGroup.ToString(),
                                 emotionItem.ID + fileMatches[1].Groups[1].Value.Replace(emotionItem.ID, ""));
 
                     emotionGroup.Items.Add(emotionItem);
