@@ -72,7 +72,7 @@ namespace Solnetro.Util
         public static void CheckForZeroArray<T>(string name, T[] value)
         {
             CheckForNullReference(name, value);
-            CheckForNullReference("text", name);
+            CheckForNullReference("name", name);
 
             // A single element is enough to pass.
             if (value.Length == 0)
@@ -114,7 +114,7 @@ namespace Solnetro.Util
         {
             CheckForNullReference("type", type);
             CheckForNullReference("value", value);
-            CheckForNullReference("text", name);
+            CheckForNullReference("name", name);
 
             // Enum.IsDefined matches single members only, so a combination such as 1|2 is rejected
             // unless some member equals 3.
@@ -134,7 +134,7 @@ namespace Solnetro.Util
         /// <exception cref="ArgumentOutOfRangeException">值不在范围内。</exception>
         public static void CheckValueLimit<T>(string name, T value, T min, T max) where T : IComparable
         {
-            CheckForNullReference("text", name);
+            CheckForNullReference("name", name);
 
             // Both bounds are inclusive: with min 1 and max 10, the values 1 and 10 pass while 0
             // and 11 throw. If min exceeds max, every value throws.
@@ -143,8 +143,7 @@ namespace Solnetro.Util
                 throw new ArgumentOutOfRangeException(name);
             }
 
-              if (value.CompareTo(max) > 0)
-
+            if (value.CompareTo(max) > 0)
             {
                 throw new ArgumentOutOfRangeException(name);
             }
@@ -160,7 +159,7 @@ namespace Solnetro.Util
         /// <exception cref="ArgumentOutOfRangeException">值不在范围内。</exception>
         public static void CheckValueMinLimit<T>(string name, T value, T min) where T : IComparable
         {
-            CheckForNullReference("text", name);
+            CheckForNullReference("name", name);
 
             // A value equal to min passes.
             if (value.CompareTo(min) < 0)
@@ -198,25 +197,25 @@ namespace Solnetro.Util
         /// </summary>
         public static void CheckStorageName(string name)
         {
-            CheckForEmptyString("text", name);
+            CheckForEmptyString("name", name);
 
             // A name of 32 characters passes; 33 throws.
             if (name.Length > 32)
             {
-                throw new ArgumentException("存储对象或流对象命名错误：长度不能超过32", "text");
+                throw new ArgumentException("存储对象或流对象命名错误：长度不能超过32", "name");
             }
 
             // Length is at least 1 after CheckForEmptyString, so name[0] exists. Characters with
             // code 32 or below are rejected, so a leading space also fails.
             if (name[0] <= 32)
             {
-                throw new ArgumentException("存储对象或流对象命名错误：首字母不能小于32", "text");
+                throw new ArgumentException("存储对象或流对象命名错误：首字母不能小于32", "name");
             }
 
             // Only these exact names are reserved; "..." or ".a" passes this check.
             if (name == "." || name == "..")
             {
-                throw new ArgumentException("存储对象或流对象命名错误：.和..被保留", "text");
+                throw new ArgumentException("存储对象或流对象命名错误：.和..被保留", "name");
             }
 
             // A listed character anywhere in the name rejects it, not only at the start.
@@ -224,7 +223,7 @@ namespace Solnetro.Util
             {
                 if (name.Contains(unallowedChar))
                 {
-                    throw new ArgumentException("存储对象或流对象命名错误：'/','\\',':','!'", "text");
+                    throw new ArgumentException("存储对象或流对象命名错误：'/','\\',':','!'", "name");
                 }
             }
         }
