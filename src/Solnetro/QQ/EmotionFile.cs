@@ -178,7 +178,7 @@ namespace Solnetro.QQ
         private long openedFileLength = 0;
         private EmotionGroupCollection groups = null;
         private Dictionary<string, EmotionItem> itemsWithShortCutKey = null;
-        private Regex reReplaceDummy;
+        private Regex reLineBreak;
         private Regex reGroup;
         private Regex reEmotion;
         private Regex reProperty;
@@ -296,7 +296,7 @@ namespace Solnetro.QQ
             this.tempFolder = Path.GetFullPath(tempFolder);
             
             // Precompile all regexes for performance
-            reReplaceDummy = new Regex(@"\r|\n|\r", RegexOptions.Compiled);
+            reLineBreak = new Regex(@"\r|\n", RegexOptions.Compiled);
             reGroup = new Regex(@"<CUSTOMFACE(?:GROUP name=""(.*?)"")?.*?</CUSTOMFACE(?:GROUP)?>", RegexOptions.Compiled);
             reEmotion = new Regex(@"<FACE .*?</FACE>", RegexOptions.Compiled);
             reProperty = new Regex(@"\S+=""(.*?)""", RegexOptions.Compiled);
@@ -527,7 +527,7 @@ namespace Solnetro.QQ
 
             List<EmotionGroup> emotionGroups = new List<EmotionGroup>();
 
-            string reContent = reReplaceDummy.Replace(content, "");                               
+            string reContent = reLineBreak.Replace(content, "");                               
             MatchCollection gpMatches = reGroup.Matches(reContent);
             foreach (Match gpMatch in gpMatches)
             {
